@@ -1,0 +1,9 @@
+namespace LANLERA
+{
+	using System.Windows;
+
+	/// <summary>
+	/// App.xaml の相互作用ロジック
+	/// </summary>
+	public partial class App : Application {}
+}
