@@ -1674,7 +1674,7 @@ namespace LANLERA
 		/// エラーメッセージを表示する
 		/// </summary>
 		/// <param name="message">表示したい文字列</param>
-		public static void PrintErrorMessage(string message, Window owner)
+		public static void PrintErrorMessage(string message, Window owner = null)
 		{
 			// プログラムのアセンブリ情報を取得
 			Assembly assy = Assembly.GetExecutingAssembly();
@@ -1702,7 +1702,7 @@ namespace LANLERA
 		/// 警告メッセージを表示する
 		/// </summary>
 		/// <param name="message">表示したい文字列</param>
-		public static void PrintWarningMessage(string message, Window owner)
+		public static void PrintWarningMessage(string message, Window owner = null)
 		{
 			// プログラムのアセンブリ情報を取得
 			Assembly assy = Assembly.GetExecutingAssembly();
