@@ -377,9 +377,9 @@ namespace LANLERA
         private void selectButton_Click(object sender, RoutedEventArgs e)
         {
             System.Windows.Forms.OpenFileDialog dialog = new System.Windows.Forms.OpenFileDialog();
-            dialog.FileName = "*.selbevio"; // Default file name
+            dialog.FileName = "*.yuc"; // Default file name
             dialog.InitialDirectory = AppsInformation.GetDataPath();
-            dialog.Filter = "YUCファイル(*.selbevio)|*.selbevio|すべてのファイル(*.*)|*.*"; // Filter files by extension
+            dialog.Filter = "YUCファイル(*.yuc)|*.yuc|すべてのファイル(*.*)|*.*"; // Filter files by extension
             dialog.FilterIndex = 0;
             dialog.Title = "設定ファイルを選択してください";
             dialog.RestoreDirectory = true;
