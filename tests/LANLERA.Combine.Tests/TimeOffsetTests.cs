@@ -16,7 +16,7 @@ namespace LANLERA.Combine.Tests
         private static void MakeVideo(string path, double seconds, bool withAudio)
         {
             string d = seconds.ToString(System.Globalization.CultureInfo.InvariantCulture);
-            string args = "-y -loglevel error -f lavfi -i testsrc=duration=" + d + ":size=160x120:rate=20";
+            string args = "-nostdin -y -loglevel error -f lavfi -i testsrc=duration=" + d + ":size=160x120:rate=20";
             if (withAudio)
                 args += " -f lavfi -i sine=duration=" + d;
             Process p = Process.Start(new ProcessStartInfo("ffmpeg", args + " \"" + path + "\"") { UseShellExecute = false });
