@@ -27,6 +27,7 @@ namespace CleanupTool
             {
                 Close();
                 Application.Current.Shutdown();
+                return;
             }
 
             CleanupProgram();
@@ -110,6 +111,10 @@ namespace CleanupTool
             catch(Exception e)
             {
                 System.Windows.MessageBox.Show(e.ToString());
+            }
+            finally
+            {
+                p.Dispose();
             }
         }
 
