@@ -179,7 +179,7 @@ namespace LANLERA
 
                     //異常終了の検知
                     if (slideProcess.HasExited && instructorProcess.HasExited
-                        && (slideProcess.ExitCode == 0 || instructorProcess.ExitCode == 0))
+                        && (slideProcess.ExitCode == 0 && instructorProcess.ExitCode == 0))
                     {
                         AppsInformation.SetSafelyStopFlag(true);
                     }
@@ -210,6 +210,7 @@ namespace LANLERA
                     // recordingWindowが表示中: 正常終了または異常終了した場合
                     if (recordingWindow.IsVisible == true)
                     {
+                        recordingWindow.Hide();
                         recordingWindow.Close();
                     }
                     slideProcess.Dispose();
@@ -427,8 +428,8 @@ namespace LANLERA
                 System.TimeSpan ts = DateTime.Now - AppsInformation.GetStartTime();
 
                 // Checked before the limit test: an unrequested exit of the slide encoder also
-                // stops the instructor encoder, so both recordings end together.
-                if (!AppsInformation.GetManualStopFlag()) // 手動停止ではない場合
+                // stops the instructor encoder, if it still runs, so both recordings end together.
+                if (!AppsInformation.GetManualStopFlag() && !instructorProcess.HasExited) // 手動停止ではない場合
                 {
                     instructorProcess.StandardInput.WriteLine('q');
                     instructorProcess.WaitForExit();
@@ -586,12 +587,12 @@ namespace LANLERA
                     if (!combineProcess.StandardError.EndOfStream) 
                     {
                         String line = combineProcess.StandardError.ReadLine();
-                        if (line.Contains("time="))
+                        if (System.Text.RegularExpressions.Regex.IsMatch(line, @"time=\d\d:\d\d:\d\d\.\d\d(?!.*time=)"))
                         {
                             int index = line.LastIndexOf("time=");
-                            // Assumes the progress line holds a fixed-width hh:mm:ss.ff stamp
-                            // after "time="; for example "time=00:01:30.50" gives 0*3600 + 1*60 +
-                            // 30.50 = 90.5 seconds.
+                            // Only a progress line whose last "time=" holds a fixed-width
+                            // hh:mm:ss.ff stamp is read, so "time=N/A" is skipped; for example
+                            // "time=00:01:30.50" gives 0*3600 + 1*60 + 30.50 = 90.5 seconds.
                             string tmpStr = line.Substring(index + 5, 11);
                             string targ = tmpStr.Substring(0, 2);
                             time = 0;
