@@ -27,6 +27,7 @@ namespace LANLERA
         private VolumeSampleProvider samplerProvider;
         private BufferedWaveProvider waveProvider;
         private int samplingBytes;
+        private ResolveEventHandler directShowResolver, nAudioResolver;
 
         public Window1()
         {
@@ -37,10 +38,14 @@ namespace LANLERA
 
         public void Ready()
         {
-            // Both handlers answer every failed resolve with their embedded assembly, whatever
-            // name was asked for; the first one attached returns first.
-            AppDomain.CurrentDomain.AssemblyResolve += (sender, args) =>
+            // Each handler answers only a failed resolve of its own library, with the embedded
+            // copy, and returns null for any other name. Window1_Closing detaches both.
+            AppDomain.CurrentDomain.AssemblyResolve += directShowResolver = (sender, args) =>
             {
+                if (new AssemblyName(args.Name).Name + ".dll" != AppsInformation.GetDirectShowDLLFileName())
+                {
+                    return null;
+                }
                 using (Stream resourceStream = Assembly.GetExecutingAssembly()
                     .GetManifestResourceStream(AppsInformation.GetDirectShowDLLFileName()))
                 {
@@ -50,8 +55,12 @@ namespace LANLERA
                 }
             };
 
-            AppDomain.CurrentDomain.AssemblyResolve += (sender, args) =>
+            AppDomain.CurrentDomain.AssemblyResolve += nAudioResolver = (sender, args) =>
             {
+                if (new AssemblyName(args.Name).Name + ".dll" != AppsInformation.GetNAudioDLLFileName())
+                {
+                    return null;
+                }
                 using (Stream resourceStream = Assembly.GetExecutingAssembly()
                     .GetManifestResourceStream(AppsInformation.GetNAudioDLLFileName()))
                 {
@@ -118,9 +127,11 @@ namespace LANLERA
         {
             if (inputStream != null)
             {
-                // The previous device is stopped before a new one is opened so two inputs do not
-                // feed the meter at once.
+                // The previous device is stopped, detached and released before a new one is opened
+                // so two inputs do not feed the meter at once.
                 inputStream.StopRecording();
+                inputStream.DataAvailable -= new EventHandler<WaveInEventArgs>(this.WaveIn_DataAvailable);
+                inputStream.Dispose();
             }
 
             if (audioComboBox != null && audioComboBox.SelectedIndex >= 0)
@@ -268,6 +279,7 @@ namespace LANLERA
                         AppsInformation.SetRecordingErrorFlag(true);
                         Close();
                         Application.Current.Shutdown();
+                        return;
                     }
                 }
 
@@ -631,29 +643,17 @@ namespace LANLERA
 
         private void Window1_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            // Each lambda here is a new delegate, so removing it does not detach the handlers
-            // added in Ready.
-            AppDomain.CurrentDomain.AssemblyResolve -= (sender1, args) =>
-            {
-                using (Stream resourceStream = Assembly.GetExecutingAssembly()
-                    .GetManifestResourceStream(AppsInformation.GetDirectShowDLLFileName()))
-                {
-                    byte[] assemblyData = new byte[resourceStream.Length];
-                    resourceStream.Read(assemblyData, 0, assemblyData.Length);
-                    return Assembly.Load(assemblyData);
-                }
-            };
+            // The handlers added in Ready are detached through the delegates kept from there.
+            AppDomain.CurrentDomain.AssemblyResolve -= directShowResolver;
 
-            AppDomain.CurrentDomain.AssemblyResolve -= (sender1, args) =>
+            AppDomain.CurrentDomain.AssemblyResolve -= nAudioResolver;
+
+            // 録音デバイスを停止して解放する
+            if (inputStream != null)
             {
-                using (Stream resourceStream = Assembly.GetExecutingAssembly()
-                    .GetManifestResourceStream(AppsInformation.GetNAudioDLLFileName()))
-                {
-                    byte[] assemblyData = new byte[resourceStream.Length];
-                    resourceStream.Read(assemblyData, 0, assemblyData.Length);
-                    return Assembly.Load(assemblyData);
-                }
-            };
+                inputStream.StopRecording();
+                inputStream.Dispose();
+            }
 
             ClosePreview();
             SystemEvents.DisplaySettingsChanged -= new EventHandler(this.SystemEvents_DisplaySettingChanged);
@@ -803,6 +803,15 @@ namespace LANLERA
             {
                 AppsInformation.WriteLogFile(ex.ToString());
                 AppsInformation.PrintErrorMessage("プレビューの実行時にエラーが発生しました。");
+
+                previewButton.IsEnabled = true;
+                videoComboBox.IsEnabled = true;
+                brightnessSlider.IsEnabled = true;
+                renewButton.IsEnabled = true;
+                cancelButton.IsEnabled = true;
+                radioButton1.IsEnabled = true;
+                radioButton2.IsEnabled = true;
+                previewFlag = false;
             }
         }
 
