@@ -75,6 +75,10 @@ namespace LANLERA
         {
             string infoText = "";
 
+            // A key that this file omits must not keep the value of a file read earlier.
+            instructorFlag = instructorWidth = instructorHeight = topMargin = slideWidth = slideHeight = videoWidth = videoHeight = videoRate = fps = audioRate = audioFrequency = 0;
+            dateTime = instructorFileName = slideFileName = "";
+
             //フォルダ
             combineFilePath = combineFileName.Substring(0, combineFileName.LastIndexOf('\\') + 1);
 
@@ -511,7 +515,7 @@ namespace LANLERA
                 }
             }
 
-            command += " -pix_fmt yuv420p -framerate " + fps + " -vcodec libx264 -preset medium -b:v " + videoRate + "k -acodec aac -ac 2 -strict experimental -ab " + audioRate + "k -ar " + audioFrequency + " -cutoff 17000 -tune zerolatency";
+            command += " -pix_fmt yuv420p -r " + fps + " -vcodec libx264 -preset medium -b:v " + videoRate + "k -acodec aac -ac 2 -strict experimental -ab " + audioRate + "k -ar " + audioFrequency + " -cutoff 17000 -tune zerolatency";
             command += " -sws_flags lanczos"; //高画質スケーリングへの挑戦
             if (instructorFlag == 1)
             {
