@@ -431,7 +431,7 @@ namespace LANLERA
 			}
 
 			// 出力ファイルのフォルダ
-			dataPath = "C:\\Users\\" + currentUser + "\\" + dataPath + "\\contents\\";
+			dataPath = Environment.GetFolderPath(dataPath.Equals("Desktop") ? Environment.SpecialFolder.DesktopDirectory : Environment.SpecialFolder.MyDocuments) + "\\contents\\";
 			if (Directory.Exists(dataPath) == false)
 			{
 				if (Directory.CreateDirectory(dataPath).Exists == false)
@@ -448,7 +448,7 @@ namespace LANLERA
 			title = ((AssemblyTitleAttribute)myAssembly.GetCustomAttributes(typeof(AssemblyTitleAttribute), false)[0]).Title;
 
 			// ログファイルのフォルダ
-			logPath = "C:\\Users\\" + currentUser + "\\AppData\\Local\\" + title + "\\";
+			logPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\" + title + "\\";
 			if (Directory.Exists(logPath) == false)
 			{
 				if (Directory.CreateDirectory(logPath).Exists == false)
@@ -509,15 +509,16 @@ namespace LANLERA
 				// The system proxy is used so the check also works behind a configured proxy. Any
 				// network error is only logged, so start-up continues.
 				httpClient.Proxy = WebRequest.GetSystemWebProxy();
-				Stream st = httpClient.OpenRead(url);
-				StreamReader sr = new StreamReader(st, Encoding.GetEncoding("UTF-8"));
-				string str = sr.ReadToEnd();
+				string str;
+				using (httpClient)
+				using (Stream st = httpClient.OpenRead(url))
+				using (StreamReader sr = new StreamReader(st, Encoding.GetEncoding("UTF-8")))
+				{
+					str = sr.ReadToEnd();
+				}
 
 				// 前後の空白(スペース・改行など)を除く
 				str = str.Trim();
-
-				sr.Close();
-				st.Close();
 
 				// The pattern is not anchored, so a longer reply that contains a dotted version
 				// still passes. Each part is parsed with int.Parse, which may throw on very long
@@ -1573,6 +1574,15 @@ namespace LANLERA
 			}
 			catch (Exception e1)
 			{
+				// The file is closed here too, so it stays neither open nor locked. Closing flushes
+				// again, and a write that failed once fails again, so that error is passed over.
+				try
+				{
+					file.Close();
+				}
+				catch (Exception)
+				{
+				}
 				MessageBox.Show(e1.ToString(), "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
 				return false;
 			}
@@ -1658,10 +1668,11 @@ namespace LANLERA
 				DateTime date = DateTime.Now;
 
 				// ログファイルを最終行に追加記述
-				StreamWriter file = new StreamWriter(GetLogfileFullPath(), true, Encoding.GetEncoding(GetEncoding()));
-				file.WriteLine(date.ToString() + " : " + str);
-				file.Flush();
-				file.Close();
+				using (StreamWriter file = new StreamWriter(GetLogfileFullPath(), true, Encoding.GetEncoding(GetEncoding())))
+				{
+					file.WriteLine(date.ToString() + " : " + str);
+					file.Flush();
+				}
 			}
 			catch (Exception)
 			{
@@ -1877,9 +1888,10 @@ namespace LANLERA
 					AppsInformation.PrintErrorMessage("ディスプレイの設定が変更されました。\n機器は接続したまま再度ログインしてください。", null);
 
 					AppsInformation.SetRecordingErrorFlag(true);
-					// Shutdown does not return early here, so the new values are still stored
-					// below.
+					// Shutdown only queues application exit, so the explicit return stops the
+					// changed values from being stored.
 					System.Windows.Application.Current.Shutdown();
+					return;
 				}
 				
 				AppsInformation.SetDpi(dpi);
