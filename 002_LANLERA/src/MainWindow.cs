@@ -25,13 +25,13 @@ namespace LANLERA
         {
             InitializeComponent();
 
-            // Shutdown does not stop the constructor. Later steps still run, which is why the
-            // warning below checks both results again.
+            // Shutdown does not stop the constructor, so each failed check returns after it.
             bool singleExe = CheckSingleExecution();
             if (!singleExe)
             {
                 this.Close();
                 System.Windows.Application.Current.Shutdown();
+                return;
             }
 
             bool okFlag = AppsInformation.Preparation();
@@ -39,6 +39,7 @@ namespace LANLERA
             {
                 this.Close();
                 System.Windows.Application.Current.Shutdown();
+                return;
             }
 
             System.Reflection.Assembly assembly = System.Reflection.Assembly.GetEntryAssembly();
