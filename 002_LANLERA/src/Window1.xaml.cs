@@ -128,10 +128,12 @@ namespace LANLERA
             if (inputStream != null)
             {
                 // The previous device is stopped, detached and released before a new one is opened
-                // so two inputs do not feed the meter at once.
+                // so two inputs do not feed the meter at once. The field is cleared, so no later
+                // stop or close reaches the released device when no new one is selected.
                 inputStream.StopRecording();
                 inputStream.DataAvailable -= new EventHandler<WaveInEventArgs>(this.WaveIn_DataAvailable);
                 inputStream.Dispose();
+                inputStream = null;
             }
 
             if (audioComboBox != null && audioComboBox.SelectedIndex >= 0)
