@@ -1131,7 +1131,7 @@ namespace LANLERA
 		/// <summary>
 		/// 合成の設定ファイル名を取得する
 		/// </summary>
-		public static string GetCombineFineName()
+		public static string GetCombineFileName()
 		{
 			// This uses the dateTime stamp that is current now, so SetDateTime must already have
 			// been called for this recording.
@@ -1326,7 +1326,7 @@ namespace LANLERA
 		/// <summary>
 		/// フレームレートの設定
 		/// </summary>
-		public static void SeFPS(int data)
+		public static void SetFPS(int data)
 		{
 			fps = data;
 		}

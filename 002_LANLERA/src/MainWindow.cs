@@ -254,7 +254,7 @@ namespace LANLERA
                             combineWindow.Closed += this.CombineWindow_Closed;
                             combineWindow.ShowInTaskbar = true;
                             combineWindow.Show();
-                            combineWindow.SetCombineFileName(AppsInformation.GetCombineFineName());
+                            combineWindow.SetCombineFileName(AppsInformation.GetCombineFileName());
                         }
                         else // Noボタンならば
                         {

@@ -19,7 +19,7 @@ namespace LANLERA.Tests
         {
             AppsInformation.dataPath = DataPath;
             AppsInformation.SetVideoRate(2000);
-            AppsInformation.SeFPS(15);
+            AppsInformation.SetFPS(15);
             AppsInformation.SetDesktopWidth(1920);
             AppsInformation.SetDesktopHeight(1080);
             AppsInformation.SetSlideWidth(slideWidth);
