@@ -955,77 +955,77 @@ namespace LANLERA
 		{
 			double offset = 0.0;
 			bool startProcess = false;
-			Process p2 = null;
+			Process probe = null;
 			try
 			{
-				p2 = new Process();
-				p2.StartInfo.FileName = GetFFProbeExeName();
-				p2.StartInfo.Arguments = "\"" + instructorFileName + "\"";
-				WriteLogFile("\"" + p2.StartInfo.FileName + "\" " + p2.StartInfo.Arguments);
-				p2.StartInfo.CreateNoWindow = true;
-				p2.StartInfo.UseShellExecute = false;
-				p2.StartInfo.RedirectStandardInput = true;
-				p2.StartInfo.RedirectStandardError = true;
-				p2.StartInfo.RedirectStandardOutput = true;
-				p2.Start();
+				probe = new Process();
+				probe.StartInfo.FileName = GetFFProbeExeName();
+				probe.StartInfo.Arguments = "\"" + instructorFileName + "\"";
+				WriteLogFile("\"" + probe.StartInfo.FileName + "\" " + probe.StartInfo.Arguments);
+				probe.StartInfo.CreateNoWindow = true;
+				probe.StartInfo.UseShellExecute = false;
+				probe.StartInfo.RedirectStandardInput = true;
+				probe.StartInfo.RedirectStandardError = true;
+				probe.StartInfo.RedirectStandardOutput = true;
+				probe.Start();
 				startProcess = true;
 
 				// Standard error is read to the end before WaitForExit, so the child cannot block
 				// on a full pipe while this thread waits for it to exit.
-				string errout = p2.StandardError.ReadToEnd();
-				p2.WaitForExit();
-				p2.Dispose();
+				string errout = probe.StandardError.ReadToEnd();
+				probe.WaitForExit();
+				probe.Dispose();
 				startProcess = false;
 
 
 				// 取得した元データから時間を特定する
-				int p1 = errout.IndexOf("Duration: ");
+				int index = errout.IndexOf("Duration: ");
 				// ffprobe prints its report on standard error; the 11 characters after "Duration:
 				// " are read as hh:mm:ss.ff, e.g. "01:02:03.45" gives 3600 + 120 + 3.45 = 3723.45
 				// seconds. If the marker is missing, IndexOf returns -1, the substring starts at
 				// offset 9, and the resulting parse exception ends in the catch block.
-				string str = errout.Substring(p1 + 10, 11);
-				double video_time = Convert.ToInt32(str.Substring(0, 2)) * 3600;
-				video_time += Convert.ToInt32(str.Substring(3, 2)) * 60;
-				video_time += Convert.ToDouble(str.Substring(6, 5));
+				string str = errout.Substring(index + 10, 11);
+				double instructor_time = Convert.ToInt32(str.Substring(0, 2)) * 3600;
+				instructor_time += Convert.ToInt32(str.Substring(3, 2)) * 60;
+				instructor_time += Convert.ToDouble(str.Substring(6, 5));
 				
 
-				p2 = new Process();
-				p2.StartInfo.FileName = GetFFProbeExeName();
-				p2.StartInfo.Arguments = "\"" + slideFileName + "\"";
-				WriteLogFile("\"" + p2.StartInfo.FileName + "\" " + p2.StartInfo.Arguments);
-				p2.StartInfo.CreateNoWindow = true;
-				p2.StartInfo.UseShellExecute = false;
-				p2.StartInfo.RedirectStandardInput = true;
-				p2.StartInfo.RedirectStandardError = true;
-				p2.StartInfo.RedirectStandardOutput = true;
-				p2.Start();
+				probe = new Process();
+				probe.StartInfo.FileName = GetFFProbeExeName();
+				probe.StartInfo.Arguments = "\"" + slideFileName + "\"";
+				WriteLogFile("\"" + probe.StartInfo.FileName + "\" " + probe.StartInfo.Arguments);
+				probe.StartInfo.CreateNoWindow = true;
+				probe.StartInfo.UseShellExecute = false;
+				probe.StartInfo.RedirectStandardInput = true;
+				probe.StartInfo.RedirectStandardError = true;
+				probe.StartInfo.RedirectStandardOutput = true;
+				probe.Start();
 				startProcess = true;
 
-				errout = p2.StandardError.ReadToEnd();
-				p2.WaitForExit();
-				p2.Dispose();
+				errout = probe.StandardError.ReadToEnd();
+				probe.WaitForExit();
+				probe.Dispose();
 				startProcess = false;
 
 
 				// 取得した元データから時間を特定する
-				p1 = errout.IndexOf("Duration: ");
+				index = errout.IndexOf("Duration: ");
 				// This is the same Duration parse as for the instructor file, applied to the slide
 				// file's ffprobe output.
-				str = errout.Substring(p1 + 10, 11);
-				double audio_time = Convert.ToInt32(str.Substring(0, 2)) * 3600;
-				audio_time += Convert.ToInt32(str.Substring(3, 2)) * 60;
-				audio_time += Convert.ToDouble(str.Substring(6, 5));
+				str = errout.Substring(index + 10, 11);
+				double slide_time = Convert.ToInt32(str.Substring(0, 2)) * 3600;
+				slide_time += Convert.ToInt32(str.Substring(3, 2)) * 60;
+				slide_time += Convert.ToDouble(str.Substring(6, 5));
 
 
 				// 長い方のファイルの時間を録画時間とする
-				if (video_time > audio_time)
-					SetContentDuration(video_time);
+				if (instructor_time > slide_time)
+					SetContentDuration(instructor_time);
 				else
-					SetContentDuration(audio_time);
+					SetContentDuration(slide_time);
 
 				// 講師ファイルと画面ファイルの時間差(0.1秒単位で切り捨て)
-				offset = video_time - audio_time;
+				offset = instructor_time - slide_time;
 				// Truncates toward zero in 0.1 s steps, so 1.37 becomes 1.3 and -1.37 becomes
 				// -1.3. A positive value means the instructor file is longer than the slide file.
 				offset = (int)(offset * 10.0) / 10.0;
@@ -1039,8 +1039,8 @@ namespace LANLERA
 				// disposed.
 				if (startProcess == true)
 				{
-					p2.Close();
-					p2.Dispose();
+					probe.Close();
+					probe.Dispose();
 				}
 
 				PrintErrorMessage("コンテンツに異常があるため合成できません。", null);
