@@ -1844,9 +1844,9 @@ namespace LANLERA
 			try
 			{
 				// ディスプレイの解像度や拡大率を現在の値に取得し直す
-				System.Windows.Media.Matrix message = PresentationSource.FromVisual(System.Windows.Application.Current.MainWindow).CompositionTarget.TransformToDevice;
-				double m11 = message.M11;
-				double m22 = message.M22;
+				System.Windows.Media.Matrix transform = PresentationSource.FromVisual(System.Windows.Application.Current.MainWindow).CompositionTarget.TransformToDevice;
+				double scaleX = transform.M11;
+				double scaleY = transform.M22;
 
 				int desktopWidth = 0;
 				int desktopHeight = 0;
@@ -1858,14 +1858,14 @@ namespace LANLERA
 				int dpi = AppsInformation.DetectDpi();
 
 				// 仮想スクリーン全体の物理ピクセル数
-				int tmp1 = (int)(System.Windows.SystemParameters.VirtualScreenWidth * m11);
+				int virtualScreenWidth = (int)(System.Windows.SystemParameters.VirtualScreenWidth * scaleX);
 				// WPF virtual screen units are converted to device pixels with the window
 				// transform, e.g. 1280 * 1.5 = 1920. When this differs from the primary screen,
 				// more than one screen is spanning the desktop.
-				int tmp2 = (int)(System.Windows.SystemParameters.VirtualScreenHeight * m22);
+				int virtualScreenHeight = (int)(System.Windows.SystemParameters.VirtualScreenHeight * scaleY);
 
 				// 拡張デスクトップの場合は終了する
-				if ((desktopWidth != tmp1) || (desktopHeight != tmp2))
+				if ((desktopWidth != virtualScreenWidth) || (desktopHeight != virtualScreenHeight))
 				{
 					PrintWarningMessage("拡張デスクトップには対応していません。\n液晶プロジェクター等をご利用の場合は\n「ディスプレイの複製」を選択してください。", null);
 
@@ -1875,14 +1875,14 @@ namespace LANLERA
 					return;
 				}
 
-				int _desktopWidth = AppsInformation.GetDesktopWidth();		// 起動時の値（幅）
-				int _desktopHeight = AppsInformation.GetDesktopHeight();	// 起動時の値（高さ）
-				int _dpi = AppsInformation.GetDpi();						// 起動時の DPI値
+				int initDesktopWidth = AppsInformation.GetDesktopWidth();		// 起動時の値（幅）
+				int initDesktopHeight = AppsInformation.GetDesktopHeight();	// 起動時の値（高さ）
+				int initDpi = AppsInformation.GetDpi();						// 起動時の DPI値
 
 				// A stored value of 0 means no baseline yet, so only real changes from the
 				// start-up values count.
-				if ((_dpi > 0) && (_dpi != dpi) ||
-					((_desktopWidth > 0) && (_desktopWidth != desktopWidth)) || ((_desktopHeight > 0) && (_desktopHeight != desktopHeight)))
+				if ((initDpi > 0) && (initDpi != dpi) ||
+					((initDesktopWidth > 0) && (initDesktopWidth != desktopWidth)) || ((initDesktopHeight > 0) && (initDesktopHeight != desktopHeight)))
 				{
 					// ユーザにエラー告知
 					AppsInformation.PrintErrorMessage("ディスプレイの設定が変更されました。\n機器は接続したまま再度ログインしてください。", null);

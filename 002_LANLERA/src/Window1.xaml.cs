@@ -235,9 +235,9 @@ namespace LANLERA
             {
                 // The main window's device transform converts WPF units to physical pixels so the
                 // virtual screen can be compared with the primary screen bounds.
-                System.Windows.Media.Matrix m = PresentationSource.FromVisual(Application.Current.MainWindow).CompositionTarget.TransformToDevice;
-                double dpiX = m.M11;
-                double dpiY = m.M22;
+                System.Windows.Media.Matrix transform = PresentationSource.FromVisual(Application.Current.MainWindow).CompositionTarget.TransformToDevice;
+                double scaleX = transform.M11;
+                double scaleY = transform.M22;
 
                 videoSizeLabel.Content = AppsInformation.GetVideoWidth() + " x " + AppsInformation.GetVideoHeight();
 
@@ -252,11 +252,11 @@ namespace LANLERA
                 int dpi = AppsInformation.DetectDpi();
 
                 // 条件下の画面サイズ
-                int subDesktopWidth = (int)(SystemParameters.VirtualScreenWidth * dpiX);
-                int subDesktopHeight = (int)(SystemParameters.VirtualScreenHeight * dpiY);
+                int virtualScreenWidth = (int)(SystemParameters.VirtualScreenWidth * scaleX);
+                int virtualScreenHeight = (int)(SystemParameters.VirtualScreenHeight * scaleY);
 
                 // 拡張ディスプレイのチェック
-                if (desktopWidth != subDesktopWidth || desktopHeight != subDesktopHeight)
+                if (desktopWidth != virtualScreenWidth || desktopHeight != virtualScreenHeight)
                 {
                     // 拡張ディスプレイのときはエラーを出して、アプリケーションを終了する
                     AppsInformation.PrintWarningMessage("拡張デスクトップには対応していません。\n液晶プロジェクター等をご利用の場合は\n「ディスプレイの複製」を選択してください。");
