@@ -442,7 +442,6 @@ namespace LANLERA
 			}
 
 			Assembly myAssembly = Assembly.GetExecutingAssembly();
-			AssemblyName myAssemblyName = myAssembly.GetName();
 			// The title is taken from the assembly attribute here to name the log folder. Later
 			// SetTitle calls overwrite the same field, but logPath stays as computed here.
 			title = ((AssemblyTitleAttribute)myAssembly.GetCustomAttributes(typeof(AssemblyTitleAttribute), false)[0]).Title;
@@ -887,7 +886,7 @@ namespace LANLERA
 					// The bitrate scales with width relative to the output video, e.g. 480 / 1280
 					// * 2000 = 750 kbit/s. The test compares against slideWidth, but the ratio
 					// uses videoWidth.
-					videoRate2 = (int)((double)instructorWidth / (double)videoWidth * videoRate);
+					videoRate2 = (int)((double)instructorWidth / videoWidth * videoRate);
 				}
 				else
 				{
@@ -1805,11 +1804,9 @@ namespace LANLERA
 			// pixels and not scaled logical ones.
 			SetProcessDPIAware();
 			// Passing IntPtr.Zero gets the DC of the whole screen. Device-caps index 88 gives the
-			// horizontal value that is returned; the vertical value read from index 90 is not
-			// used.
+			// horizontal value that is returned.
 			IntPtr dc = GetWindowDC(IntPtr.Zero);
 			int dpiX = GetDeviceCaps(dc, 88);
-			int dpiY = GetDeviceCaps(dc, 90);
 			ReleaseDC(IntPtr.Zero, dc);
 			return dpiX;
 		}

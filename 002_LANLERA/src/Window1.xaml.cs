@@ -82,7 +82,7 @@ namespace LANLERA
             brightnessSlider.IsSnapToTickEnabled = true;
             brightnessLabel.Content = "0";
             limitSlider.IsSnapToTickEnabled = true;
-            limitSlider.Value = (double)AppsInformation.GetDefaultLimitTime();
+            limitSlider.Value = AppsInformation.GetDefaultLimitTime();
 
             if (AppsInformation.GetAutoStopFlag())
             {
@@ -311,8 +311,8 @@ namespace LANLERA
                 }
 
                 // サイズの算出
-                double renderRatioWidth = (double)desktopWidth / (double)videoWidth;
-                double renderRatioHeight = (double)desktopHeight / (double)videoHeight;
+                double renderRatioWidth = (double)desktopWidth / videoWidth;
+                double renderRatioHeight = (double)desktopHeight / videoHeight;
 
                 // UHD対応
                 if (renderRatioWidth >= renderRatioHeight)
@@ -449,8 +449,8 @@ namespace LANLERA
             AppsInformation.SetRecordingFlag(recordingFlag);
             // Slider values are stored as factors: volume 0-200 becomes 0-2, brightness -100..100
             // becomes -1..1.
-            AppsInformation.SetVolumeLevel((double)volumeSlider.Value / 100);
-            AppsInformation.SetBrightnessLevel((double)brightnessSlider.Value / 100);
+            AppsInformation.SetVolumeLevel(volumeSlider.Value / 100);
+            AppsInformation.SetBrightnessLevel(brightnessSlider.Value / 100);
 
             // 黒枠の調整
             if (AppsInformation.GetInstructorHeight() >= AppsInformation.GetSlideHeight())
@@ -593,13 +593,13 @@ namespace LANLERA
                     case 1:
                         // Eight-bit samples are read as two-byte chars at byte steps and divided
                         // by the 16-bit range, so this case gives only a rough level.
-                        temp = Math.Abs((double)(short)BitConverter.ToChar(e.Buffer, index) / ((double)UInt16.MaxValue));
+                        temp = Math.Abs((double)(short)BitConverter.ToChar(e.Buffer, index) / UInt16.MaxValue);
                         break;
                     case 2:
-                        temp = Math.Abs((double)BitConverter.ToInt16(e.Buffer, index) / ((double)Int16.MaxValue));
+                        temp = Math.Abs((double)BitConverter.ToInt16(e.Buffer, index) / Int16.MaxValue);
                         break;
                     case 4:
-                        temp = Math.Abs((double)BitConverter.ToInt32(e.Buffer, index) / ((double)Int32.MaxValue));
+                        temp = Math.Abs((double)BitConverter.ToInt32(e.Buffer, index) / Int32.MaxValue);
                         break;
                     default:
                         temp = 0.0;
@@ -685,7 +685,6 @@ namespace LANLERA
                 }
 
                 Assembly myAssembly = System.Reflection.Assembly.GetExecutingAssembly();
-                AssemblyName myAssemblyName = myAssembly.GetName();
 
                 object[] attributes = myAssembly.GetCustomAttributes(typeof(AssemblyTitleAttribute), false);
                 string productName = ((AssemblyTitleAttribute)attributes[0]).Title;
