@@ -221,7 +221,7 @@ namespace LANLERA
 			try
 			{
 				string line;
-				int p;
+				int colon;
 
 				using (StreamReader file = new StreamReader(assemblyPath + configurationFileName, Encoding.GetEncoding(encoding)))
 				{
@@ -236,113 +236,113 @@ namespace LANLERA
 						}
 
 						// 文字の取り出し
-						p = line.IndexOf(':');
+						colon = line.IndexOf(':');
 						// Only the first ':' splits the key from the value, so the value may
 						// itself contain ':'. A line with no key before the ':' is ignored.
-						if (p >= 1)
+						if (colon >= 1)
 						{
-							string s = line.Substring(0, p);
-							string s1 = line.Substring(p + 1);
+							string key = line.Substring(0, colon);
+							string value = line.Substring(colon + 1);
 
 							// Keys are matched by substring, case-insensitively, and every test is
 							// checked independently. A key that contains two names sets both
 							// fields, and a later line with the same key overwrites an earlier
 							// one.
-							if (s.ToLower().Contains("autostop"))
+							if (key.ToLower().Contains("autostop"))
 							{
 								// A value that is not an integer throws a FormatException, which
 								// makes the whole configuration load fail through the general
 								// catch block.
-								if (Convert.ToInt32(s1) == 1)
+								if (Convert.ToInt32(value) == 1)
 									autoStopFlag = true;
 								else
 									autoStopFlag = false;
 							}
 
-							if (s.ToLower().Contains("speakermute"))
+							if (key.ToLower().Contains("speakermute"))
 							{
-								if (Convert.ToInt32(s1) == 1)
+								if (Convert.ToInt32(value) == 1)
 									speakerMuteFlag = true;
 								else
 									speakerMuteFlag = false;
 							}
 
-							if (s.ToLower().Contains("limittime"))
+							if (key.ToLower().Contains("limittime"))
 							{
-								defaultLimitTime = Convert.ToInt32(s1);
+								defaultLimitTime = Convert.ToInt32(value);
 							}
 
-							if (s.ToLower().Contains("videowidth"))
+							if (key.ToLower().Contains("videowidth"))
 							{
-								videoWidth = Convert.ToInt32(s1);
+								videoWidth = Convert.ToInt32(value);
 							}
 
-							if (s.ToLower().Contains("videoheight"))
+							if (key.ToLower().Contains("videoheight"))
 							{
-								videoHeight = Convert.ToInt32(s1);
+								videoHeight = Convert.ToInt32(value);
 							}
 
-							if (s.ToLower().Contains("instructorwidth"))
+							if (key.ToLower().Contains("instructorwidth"))
 							{
-								instructorWidth = Convert.ToInt32(s1);
+								instructorWidth = Convert.ToInt32(value);
 							}
 
-							if (s.ToLower().Contains("instructorheight"))
+							if (key.ToLower().Contains("instructorheight"))
 							{
-								instructorHeight = Convert.ToInt32(s1);
+								instructorHeight = Convert.ToInt32(value);
 							}
 
-							if (s.ToLower().Contains("videorate"))
+							if (key.ToLower().Contains("videorate"))
 							{
-								videoRate = Convert.ToInt32(s1.Trim());
+								videoRate = Convert.ToInt32(value.Trim());
 							}
 
-							if (s.ToLower().Contains("fps"))
+							if (key.ToLower().Contains("fps"))
 							{
-								fps = Convert.ToInt32(s1.Trim());
+								fps = Convert.ToInt32(value.Trim());
 							}
 
-							if (s.ToLower().Contains("audiorate"))
+							if (key.ToLower().Contains("audiorate"))
 							{
-								audioRate = Convert.ToInt32(s1.Trim());
+								audioRate = Convert.ToInt32(value.Trim());
 							}
 
-							if (s.ToLower().Contains("audiofrequency"))
+							if (key.ToLower().Contains("audiofrequency"))
 							{
-								audioFrequency = Convert.ToInt32(s1.Trim());
+								audioFrequency = Convert.ToInt32(value.Trim());
 							}
 
-							if (s.ToLower().Contains("ffmpeg"))
+							if (key.ToLower().Contains("ffmpeg"))
 							{
-								ffmpeg_exename = s1.Trim();
+								ffmpeg_exename = value.Trim();
 							}
 
-							if (s.ToLower().Contains("ffplay"))
+							if (key.ToLower().Contains("ffplay"))
 							{
-								ffplay_exename = s1.Trim();
+								ffplay_exename = value.Trim();
 							}
 
-							if (s.ToLower().Contains("ffprobe"))
+							if (key.ToLower().Contains("ffprobe"))
 							{
-								ffprobe_exename = s1.Trim();
+								ffprobe_exename = value.Trim();
 							}
 
-							if (s.ToLower().Contains("datapath"))
+							if (key.ToLower().Contains("datapath"))
 							{
-								dataPath = s1.Trim();
+								dataPath = value.Trim();
 							}
 
-							if (s.ToLower().Contains("watermarkflag"))
+							if (key.ToLower().Contains("watermarkflag"))
 							{
-								if (Convert.ToInt32(s1.Trim()) == 1)
+								if (Convert.ToInt32(value.Trim()) == 1)
 									watermarkFlag = true;
 								else
 									watermarkFlag = false;
 							}
 
-							if (s.ToLower().Contains("watermarkfile"))
+							if (key.ToLower().Contains("watermarkfile"))
 							{
-								watermarkFileName = s1.Trim();
+								watermarkFileName = value.Trim();
 							}
 						}
 					}	// while

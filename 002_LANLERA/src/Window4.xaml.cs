@@ -95,16 +95,16 @@ namespace LANLERA
                         {
                             continue;
                         }
-                        int comma = line.IndexOf(":");
+                        int colon = line.IndexOf(":");
                         // A colon at position 0 (empty key) or no colon skips the line.
-                        if (comma < 1)
+                        if (colon < 1)
                         {
                             continue;
                         }
 
                         //キーワードの下に値
-                        string key = line.Substring(0, comma).ToLower();
-                        string value = line.Substring(comma + 1);
+                        string key = line.Substring(0, colon).ToLower();
+                        string value = line.Substring(colon + 1);
 
                         //講師の映像か音声か
                         if (key.Contains("instructorflag")) 
