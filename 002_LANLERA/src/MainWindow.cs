@@ -47,8 +47,7 @@ namespace LANLERA
             // Assumes the entry assembly carries an AssemblyCopyrightAttribute; if it does not,
             // attributes[0] throws.
             System.Reflection.AssemblyCopyrightAttribute copyright = (System.Reflection.AssemblyCopyrightAttribute)attributes[0];
-            string copy = copyright.Copyright;
-            this.copyrightLabel.Content = copy;
+            this.copyrightLabel.Content = copyright.Copyright;
 
             System.Windows.Application.Current.Exit += this.Application_ApplicationExit;
             SystemEvents.SessionEnding += this.SystemEvents_SessionEnding;
@@ -76,13 +75,13 @@ namespace LANLERA
         public static bool CheckSingleExecution()
         {
             string exeName = Process.GetCurrentProcess().MainModule.FileName;
-            int count = exeName.LastIndexOf('\\');
-            string tmp = exeName.Substring(count + 1);
-            count = tmp.LastIndexOf('.');
-            tmp = tmp.Substring(0, count);
+            int index = exeName.LastIndexOf('\\');
+            string appName = exeName.Substring(index + 1);
+            index = appName.LastIndexOf('.');
+            appName = appName.Substring(0, index);
 
             Process[] localByNameProcesses =
-                Process.GetProcessesByName(tmp);
+                Process.GetProcessesByName(appName);
             if (localByNameProcesses.Length >= 2)
             {
                 System.Windows.MessageBox.Show
@@ -295,8 +294,8 @@ namespace LANLERA
 
         public void StartRecording()
         {
-             bool flag1 = false;
-            bool flag2 = false;
+             bool slideStarted = false;
+            bool instructorStarted = false;
 
             DateTime date = DateTime.Now;
             string year = date.Year.ToString();
@@ -361,19 +360,19 @@ namespace LANLERA
                 // The instructor encoder starts first and the slide encoder about 500 ms later. If
                 // the slide start fails, the instructor process is closed so no half pair keeps
                 // running.
-                flag2 = instructorProcess.Start();
-                if (!flag2)
+                instructorStarted = instructorProcess.Start();
+                if (!instructorStarted)
                 {
                     instructorProcess.Dispose();
                 }
                 else
                 {                    
                     System.Threading.Thread.Sleep(500);
-                    flag1 = slideProcess.Start();
+                    slideStarted = slideProcess.Start();
                     AppsInformation.SetSafelyStopFlag(false);
-                    if (!flag1)//スライドプロセスが起動しない場合
+                    if (!slideStarted)//スライドプロセスが起動しない場合
                     {
-                        if (flag2)//もしインストラクタプロセスも起動していたら
+                        if (instructorStarted)//もしインストラクタプロセスも起動していたら
                         {
                             instructorProcess.Close();
                             instructorProcess.Dispose();
@@ -392,7 +391,7 @@ namespace LANLERA
 
             // Returns with the start flag still false, so SettingWindow_Closed reports the failure
             // and deletes both files.
-            if (!(flag2 && flag1))
+            if (!(instructorStarted && slideStarted))
             {
                 return;
             }
@@ -594,15 +593,10 @@ namespace LANLERA
                             // Only a progress line whose last "time=" holds a fixed-width
                             // hh:mm:ss.ff stamp is read, so "time=N/A" is skipped; for example
                             // "time=00:01:30.50" gives 0*3600 + 1*60 + 30.50 = 90.5 seconds.
-                            string tmpStr = line.Substring(index + 5, 11);
-                            string targ = tmpStr.Substring(0, 2);
-                            time = 0;
-                            targ = tmpStr.Substring(0, 2);
-                            time += (Convert.ToInt32(targ)) * 3600;
-                            targ = tmpStr.Substring(3, 2);
-                            time += (Convert.ToInt32(targ)) * 60;
-                            targ = tmpStr.Substring(6, 5);
-                            time += (Convert.ToDouble(targ));
+                            string stamp = line.Substring(index + 5, 11);
+                            time = Convert.ToInt32(stamp.Substring(0, 2)) * 3600;
+                            time += Convert.ToInt32(stamp.Substring(3, 2)) * 60;
+                            time += Convert.ToDouble(stamp.Substring(6, 5));
 
                             // Percentage of the expected content length; for example 90.5 s of a
                             // 181 s duration gives 50. Capped at 100 because the reported time can
@@ -649,14 +643,11 @@ namespace LANLERA
 
         public bool ExecuteCombine()
         {
-            string fileName = AppsInformation.GetFFMpegExeName();
-            string arg = AppsInformation.GetCombineParameter();
-
             try
             {
                 combineProcess = new Process();
-                combineProcess.StartInfo.FileName = fileName;
-                combineProcess.StartInfo.Arguments = arg;
+                combineProcess.StartInfo.FileName = AppsInformation.GetFFMpegExeName();
+                combineProcess.StartInfo.Arguments = AppsInformation.GetCombineParameter();
                 combineProcess.StartInfo.CreateNoWindow = true;
                 combineProcess.StartInfo.UseShellExecute = false;
                 // Stderr is redirected because the progress loop parses it. Stdout is redirected
@@ -665,9 +656,7 @@ namespace LANLERA
                 combineProcess.StartInfo.RedirectStandardError = true;
                 combineProcess.StartInfo.RedirectStandardOutput = true;
 
-                bool start = combineProcess.Start();
-
-                if (start == false)
+                if (combineProcess.Start() == false)
                 {
                     return false;
                 }
@@ -757,13 +746,12 @@ namespace LANLERA
             SystemEvents.SessionEnding -= this.SystemEvents_SessionEnding;
         }
 
-        private void SystemEvents_SessionEnding(object sender, System.EventArgs e)
+        private void SystemEvents_SessionEnding(object sender, SessionEndingEventArgs e)
         {
             // Always cancels logoff or shutdown while the handler is attached, so the session
             // cannot end during a recording or merge. The handler is detached in
             // Application_ApplicationExit.
-            SessionEndingEventArgs tmp = (SessionEndingEventArgs)e;
-            tmp.Cancel = true;
+            e.Cancel = true;
         }
 
         private void AboutMenu_Click(object sender, RoutedEventArgs e)
