@@ -664,7 +664,7 @@ namespace LANLERA
         private void previewButton_Click(object sender, RoutedEventArgs e)
         {
             double brightness;
-            double gamma = 1;
+            double contrast = 1;
             resolutionFlag = false;
 
             // nullチェック
@@ -677,11 +677,11 @@ namespace LANLERA
             {
                 brightness = Math.Round(this.brightnessSlider.Value) / 100;
 
-                // Positive brightness also raises gamma (e.g. slider 50 gives eq=1.5:0.5);
-                // negative brightness leaves gamma at 1.
+                // Positive brightness also raises contrast (e.g. slider 50 gives eq=1.5:0.5);
+                // negative brightness leaves contrast at 1.
                 if (brightness > 0)
                 {
-                    gamma += brightness;
+                    contrast += brightness;
                 }
 
                 Assembly myAssembly = System.Reflection.Assembly.GetExecutingAssembly();
@@ -697,7 +697,7 @@ namespace LANLERA
                 previewProcess.StartInfo.FileName = AppsInformation.GetFFPlayExeName();
                 // scale=W:-1 keeps the camera aspect ratio at the instructor width, which is the
                 // size the detection below reproduces.
-                previewProcess.StartInfo.Arguments = @"-f dshow -rtbufsize 128M -probesize 128M -i video=""" + videoDeviceName + @""" -an -vf ""eq=" + gamma + ":" + brightness + @",scale=" + AppsInformation.GetInstructorWidth() + @":-1,fps=" + AppsInformation.GetFPS() + @""" -window_title """ + productName + @" : Preview""";
+                previewProcess.StartInfo.Arguments = @"-f dshow -rtbufsize 128M -probesize 128M -i video=""" + videoDeviceName + @""" -an -vf ""eq=" + contrast + ":" + brightness + @",scale=" + AppsInformation.GetInstructorWidth() + @":-1,fps=" + AppsInformation.GetFPS() + @""" -window_title """ + productName + @" : Preview""";
                 previewProcess.StartInfo.CreateNoWindow = true;
                 previewProcess.StartInfo.UseShellExecute = false;
                 previewProcess.StartInfo.RedirectStandardInput = false;
@@ -728,21 +728,21 @@ namespace LANLERA
                     int preHeightSize;
                     double widthRatio;
 
-                    // If the log has no "Video: ... fps" span with a size, ReadToEnd returns empty
-                    // on later passes and the loop never ends, because resolutionFlag stays false.
+                    // If the log has no "Video: ... fps" span with a size, the next pass reads an
+                    // empty string and the IndexOf below throws, so the loop ends in the catch.
                     do
                     {
                         // ReadToEnd returns only once ffplay exits and closes stderr, so this loop
                         // blocks the UI thread until the preview window is closed; the size is
                         // taken from ffplay's log after the fact.
-                        String souceString = previewProcess.StandardError.ReadToEnd();
-                        preWidthIndex = souceString.IndexOf("Video: ");
+                        String sourceString = previewProcess.StandardError.ReadToEnd();
+                        preWidthIndex = sourceString.IndexOf("Video: ");
                         // IndexOf with a start of -1 throws when "Video: " is missing, so the
                         // catch below reports a preview error in that case.
-                        int preHeightIndex = souceString.IndexOf("fps", preWidthIndex);
+                        int preHeightIndex = sourceString.IndexOf("fps", preWidthIndex);
                         if (preWidthIndex >= 0 && preHeightIndex > 0)
                         {
-                            String targetString = souceString.Substring(preWidthIndex, preHeightIndex - preWidthIndex);
+                            String targetString = sourceString.Substring(preWidthIndex, preHeightIndex - preWidthIndex);
                             Regex sizeRegex = new Regex(@"\d{2,4}x\d{2,4}");
                             MatchCollection matches = sizeRegex.Matches(targetString);
 
