@@ -405,8 +405,8 @@ namespace LANLERA
             //保存先ファイルパス
             string combineFilePathName = combineFilePath + AppsInformation.GetContentPrefix() + dateTime + ".mp4";
 
-            double offset1 = 0;
-            double offset2 = 0;
+            double instructorOffset = 0;
+            double slideOffset = 0;
 
             //出力先ファイルが存在かチェック
             if (File.Exists(combineFilePathName))
@@ -448,12 +448,12 @@ namespace LANLERA
             // offset, possibly small or zero, delays the slide input with -itsoffset.
             if (timeOffset > 1) 
             {
-                offset1 = timeOffset;
-                offset2 = 0;
+                instructorOffset = timeOffset;
+                slideOffset = 0;
             }
             else
             {
-                offset2 = timeOffset;
+                slideOffset = timeOffset;
             }
 
             string command = " -y -rtbufsize 512M -probesize 512M";
@@ -464,10 +464,10 @@ namespace LANLERA
                 wedgeWidth += instructorWidth;
             }
 
-            if (offset1 > 0)
+            if (instructorOffset > 0)
             {
                 //コマンドに変更を加えることで2.9秒以下のオフセットにも対応
-                command += " -ss " + offset1;
+                command += " -ss " + instructorOffset;
             }
 
             // Makes a positive odd margin even (5 becomes 4) to keep offsets even. This changes
@@ -479,7 +479,7 @@ namespace LANLERA
 
             // Input order fixes stream indices: 0 instructor, 1 slide, 2 watermark.
             command += " -i \"" + combineFilePath + instructorFileName + "\""; //講師
-            command += " -itsoffset " + offset2;
+            command += " -itsoffset " + slideOffset;
             command += " -i \"" + combineFilePath + slideFileName + "\""; //スライド映像
 
             if (AppsInformation.GetWatermarkFlag()) //透かし有効の時
