@@ -606,7 +606,7 @@ namespace LANLERA
                             if (progress > 100) progress = 100;
 
                             loading.progressBar.Value = progress;
-                            loading.percentagaLabel.Content = progress.ToString();
+                            loading.percentageLabel.Content = progress.ToString();
                         }
                     }
                 }
