@@ -43,17 +43,17 @@ namespace CleanupTool
         public static bool CheckSingleExecution()
         {
             string exe_path = Process.GetCurrentProcess().MainModule.FileName;
-            string winform_path;
+            string file_name;
             string app_name;
             int index;
 
             // Strip the folder, then the extension. For example, "C:\\Tools\\CleanupTool.exe"
             // gives "CleanupTool.exe" and then "CleanupTool", the form GetProcessesByName expects.
             index = exe_path.LastIndexOf('\\');
-            winform_path = exe_path.Substring(index + 1);
+            file_name = exe_path.Substring(index + 1);
 
-            index = winform_path.LastIndexOf('.');
-            app_name = winform_path.Substring(0, index);
+            index = file_name.LastIndexOf('.');
+            app_name = file_name.Substring(0, index);
 
             // GetProcessesByName also returns this process, so a count of two or more means
             // another copy is already running.
