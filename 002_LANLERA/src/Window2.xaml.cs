@@ -23,7 +23,7 @@ namespace LANLERA
         /// Runs once a second; shows the current count and then decrements, so a start of 5 shows
         /// 5,4,3,2,1 and the tick after 1 sets exitFlag.
         /// </summary>
-        private void OnElapsed_TimersTimer(object sender, EventArgs e)
+        private void myTimer_Tick(object sender, EventArgs e)
         {
             if (counter <= 0) 
             {
@@ -63,7 +63,7 @@ namespace LANLERA
             exitFlag = false;
             //DispatcherTimer setting
             myTimer = new System.Windows.Threading.DispatcherTimer(System.Windows.Threading.DispatcherPriority.Send);
-            myTimer.Tick += new EventHandler(OnElapsed_TimersTimer);
+            myTimer.Tick += new EventHandler(myTimer_Tick);
             myTimer.Interval = TimeSpan.FromSeconds(1);
             myTimer.Start();
             // Blocks the constructor, pumping messages with DoEvents so the timer can tick; the
