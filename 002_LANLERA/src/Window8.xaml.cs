@@ -20,7 +20,7 @@ namespace LANLERA
 		private AssemblyName assemblyName;
 		private string title;
 
-		public Window8() : base()
+		public Window8()
 		{
 			InitializeComponent();
 			// Icon path is built relative or absolute, so both kinds of path from AppsInformation
@@ -43,8 +43,7 @@ namespace LANLERA
 			Attribute[] attributes = Attribute.GetCustomAttributes(assembly, typeof(AssemblyTitleAttribute), false);
 			// Indexing [0] throws if the assembly has no AssemblyTitleAttribute, and the dialog
 			// then fails to open.
-			AssemblyTitleAttribute title1stAttribute = (AssemblyTitleAttribute)attributes[0];
-			this.title = title1stAttribute.Title;
+			this.title = ((AssemblyTitleAttribute)attributes[0]).Title;
 
 			this.Title = "About " + this.title;
 			// Clearing first keeps a repeated call from appending a second copy of the header.
@@ -53,9 +52,7 @@ namespace LANLERA
 			this.titleBlock.Inlines.Add(Environment.NewLine + Environment.NewLine);
 			Attribute[] attributes2 = Attribute.GetCustomAttributes(assembly, typeof(AssemblyCopyrightAttribute), false);
 			// Same rule here: an AssemblyCopyrightAttribute must be present.
-			AssemblyCopyrightAttribute copyright1stAttribute = (AssemblyCopyrightAttribute)attributes2[0];
-			string copyright = copyright1stAttribute.Copyright;
-			this.titleBlock.Inlines.Add(copyright);
+			this.titleBlock.Inlines.Add(((AssemblyCopyrightAttribute)attributes2[0]).Copyright);
 			this.titleBlock.Inlines.Add(Environment.NewLine);
 			Hyperlink hyperlink = new Hyperlink(new Run("http://www.university.example"));
 			// The underline is removed and the link is painted blue by hand, so every link in this
