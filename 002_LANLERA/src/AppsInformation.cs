@@ -539,11 +539,11 @@ namespace LANLERA
 						((new_version[0] == my_version[0]) && (new_version[1] == my_version[1]) && (new_version[2] > my_version[2])) ||	// リビジョンアップ
 						((new_version[0] == my_version[0]) && (new_version[1] == my_version[1]) && (new_version[2] == my_version[2]) && (new_version[3] > my_version[3])))	// ビルドナンバーアップ
 					{
-						string str_1 = "新しいバージョン(" + new_version[0] + "." + new_version[1] + "." + new_version[2] + "." + new_version[3] + ")がリリースされています。";
-						str_1 += "\n";
-						str_1 += "このソフトの現在のバージョンは" + my_version[0] + "." + my_version[1] + "." + my_version[2] + "." + my_version[3] + "です。\n";
-						str_1 += "配布サイト(http://www.univ.example/guides/app/ )より最新版への更新を推奨します。";
-						MessageBox.Show(str_1, "最新版のお知らせ", MessageBoxButton.OK, MessageBoxImage.Information);
+						string message = "新しいバージョン(" + new_version[0] + "." + new_version[1] + "." + new_version[2] + "." + new_version[3] + ")がリリースされています。";
+						message += "\n";
+						message += "このソフトの現在のバージョンは" + my_version[0] + "." + my_version[1] + "." + my_version[2] + "." + my_version[3] + "です。\n";
+						message += "配布サイト(http://www.univ.example/guides/app/ )より最新版への更新を推奨します。";
+						MessageBox.Show(message, "最新版のお知らせ", MessageBoxButton.OK, MessageBoxImage.Information);
 					}
 				}
 			}
@@ -880,20 +880,20 @@ namespace LANLERA
 
 
 				// 指定された解像度より横幅が小さい映像を取り込む場合はビットレートを調整
-				int videoRate2;
+				int instructorVideoRate;
 				if (instructorWidth < slideWidth)
 				{
 					// The bitrate scales with width relative to the output video, e.g. 480 / 1280
 					// * 2000 = 750 kbit/s. The test compares against slideWidth, but the ratio
 					// uses videoWidth.
-					videoRate2 = (int)((double)instructorWidth / videoWidth * videoRate);
+					instructorVideoRate = (int)((double)instructorWidth / videoWidth * videoRate);
 				}
 				else
 				{
-					videoRate2 = videoRate;
+					instructorVideoRate = videoRate;
 				}
 
-				str += " -pix_fmt yuv420p -vcodec libx264 -b:v " + videoRate2 + "k -preset ultrafast";
+				str += " -pix_fmt yuv420p -vcodec libx264 -b:v " + instructorVideoRate + "k -preset ultrafast";
 				// The height is detectInstructorHeight, not instructorHeight, so the setter must
 				// be called before this method if the default of 360 is wrong.
 				str += " -vf \"eq=" + eq + ":" + brightnessLevel + ",scale=" + instructorWidth + ":" + detectInstructorHeight + " ,fps=" + fps + "\"";

@@ -582,7 +582,7 @@ namespace LANLERA
 
         private void WaveIn_DataAvailable(object sender, WaveInEventArgs e)
         {
-            double temp;
+            double sample;
             double sum = 0;
             // samplingBytes is the sample width from the input format; the loop steps through one
             // sample per channel at a time.
@@ -593,20 +593,20 @@ namespace LANLERA
                     case 1:
                         // Eight-bit samples are read as two-byte chars at byte steps and divided
                         // by the 16-bit range, so this case gives only a rough level.
-                        temp = Math.Abs((double)(short)BitConverter.ToChar(e.Buffer, index) / UInt16.MaxValue);
+                        sample = Math.Abs((double)(short)BitConverter.ToChar(e.Buffer, index) / UInt16.MaxValue);
                         break;
                     case 2:
-                        temp = Math.Abs((double)BitConverter.ToInt16(e.Buffer, index) / Int16.MaxValue);
+                        sample = Math.Abs((double)BitConverter.ToInt16(e.Buffer, index) / Int16.MaxValue);
                         break;
                     case 4:
-                        temp = Math.Abs((double)BitConverter.ToInt32(e.Buffer, index) / Int32.MaxValue);
+                        sample = Math.Abs((double)BitConverter.ToInt32(e.Buffer, index) / Int32.MaxValue);
                         break;
                     default:
-                        temp = 0.0;
+                        sample = 0.0;
                         break;
 
                 }
-                sum += temp * temp;
+                sum += sample * sample;
             }
 
             // With zero bytes recorded this divides by zero and rms becomes NaN, which fails every
