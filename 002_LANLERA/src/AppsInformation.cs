@@ -701,17 +701,17 @@ namespace LANLERA
 			return audioDevice;
 		}
 
-		public static string GetFFMpegExeName()
+		public static string GetFFMpegFullPath()
 		{
 			return toolPath + ffmpeg_exename;
 		}
 
-		public static string GetFFProbeExeName()
+		public static string GetFFProbeFullPath()
 		{
 			return toolPath + ffprobe_exename;
 		}
 
-		public static string GetFFPlayExeName()
+		public static string GetFFPlayFullPath()
 		{
 			return toolPath + ffplay_exename;
 		}
@@ -958,7 +958,7 @@ namespace LANLERA
 			try
 			{
 				probe = new Process();
-				probe.StartInfo.FileName = GetFFProbeExeName();
+				probe.StartInfo.FileName = GetFFProbeFullPath();
 				probe.StartInfo.Arguments = "\"" + instructorFileName + "\"";
 				WriteLogFile("\"" + probe.StartInfo.FileName + "\" " + probe.StartInfo.Arguments);
 				probe.StartInfo.CreateNoWindow = true;
@@ -990,7 +990,7 @@ namespace LANLERA
 				
 
 				probe = new Process();
-				probe.StartInfo.FileName = GetFFProbeExeName();
+				probe.StartInfo.FileName = GetFFProbeFullPath();
 				probe.StartInfo.Arguments = "\"" + slideFileName + "\"";
 				WriteLogFile("\"" + probe.StartInfo.FileName + "\" " + probe.StartInfo.Arguments);
 				probe.StartInfo.CreateNoWindow = true;

@@ -330,7 +330,7 @@ namespace LANLERA
             string instructorArg = AppsInformation.GetInstructorParameter(dateNow);
 
             slideProcess = new Process();
-            slideProcess.StartInfo.FileName = AppsInformation.GetFFMpegExeName();
+            slideProcess.StartInfo.FileName = AppsInformation.GetFFMpegFullPath();
             slideProcess.StartInfo.Arguments = slideArg;
             slideProcess.StartInfo.CreateNoWindow = true;
             slideProcess.StartInfo.UseShellExecute = false;
@@ -341,7 +341,7 @@ namespace LANLERA
             slideProcess.EnableRaisingEvents = true;
 
             instructorProcess = new Process();
-            instructorProcess.StartInfo.FileName = AppsInformation.GetFFMpegExeName();
+            instructorProcess.StartInfo.FileName = AppsInformation.GetFFMpegFullPath();
             instructorProcess.StartInfo.Arguments = instructorArg;
             instructorProcess.StartInfo.CreateNoWindow = true;
             instructorProcess.StartInfo.UseShellExecute = false;
@@ -351,8 +351,8 @@ namespace LANLERA
             instructorProcess.Exited += this.Instructor_Callback;
             instructorProcess.EnableRaisingEvents = true;
 
-            AppsInformation.WriteLogFile("\"" + AppsInformation.GetFFMpegExeName() + "\" " + slideArg);
-            AppsInformation.WriteLogFile("\"" + AppsInformation.GetFFMpegExeName() + "\" " + instructorArg);
+            AppsInformation.WriteLogFile("\"" + AppsInformation.GetFFMpegFullPath() + "\" " + slideArg);
+            AppsInformation.WriteLogFile("\"" + AppsInformation.GetFFMpegFullPath() + "\" " + instructorArg);
             AppsInformation.SetRecordingStartFlag(false);
             AppsInformation.SetStartTime(DateTime.Now);
             try
@@ -554,7 +554,7 @@ namespace LANLERA
                 // complete.
                 AppsInformation.SetCombineComplete(false);
 
-                AppsInformation.WriteLogFile("\"" + AppsInformation.GetFFMpegExeName() + "\" " + AppsInformation.GetCombineParameter());
+                AppsInformation.WriteLogFile("\"" + AppsInformation.GetFFMpegFullPath() + "\" " + AppsInformation.GetCombineParameter());
 
                 if (ExecuteCombine() == false)
                 {
@@ -646,7 +646,7 @@ namespace LANLERA
             try
             {
                 combineProcess = new Process();
-                combineProcess.StartInfo.FileName = AppsInformation.GetFFMpegExeName();
+                combineProcess.StartInfo.FileName = AppsInformation.GetFFMpegFullPath();
                 combineProcess.StartInfo.Arguments = AppsInformation.GetCombineParameter();
                 combineProcess.StartInfo.CreateNoWindow = true;
                 combineProcess.StartInfo.UseShellExecute = false;

@@ -694,7 +694,7 @@ namespace LANLERA
                 string videoDeviceName = Convert.ToString(videoComboBox.SelectedValue).Replace("\"", "\\\"");
 
                 previewProcess = new Process();
-                previewProcess.StartInfo.FileName = AppsInformation.GetFFPlayExeName();
+                previewProcess.StartInfo.FileName = AppsInformation.GetFFPlayFullPath();
                 // scale=W:-1 keeps the camera aspect ratio at the instructor width, which is the
                 // size the detection below reproduces.
                 previewProcess.StartInfo.Arguments = @"-f dshow -rtbufsize 128M -probesize 128M -i video=""" + videoDeviceName + @""" -an -vf ""eq=" + contrast + ":" + brightness + @",scale=" + AppsInformation.GetInstructorWidth() + @":-1,fps=" + AppsInformation.GetFPS() + @""" -window_title """ + productName + @" : Preview""";
